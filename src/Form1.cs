@@ -61,12 +61,12 @@ namespace Update
 
             _thead = new Thread(CheckVersion);
             _thead.IsBackground = true;
-            _thead.Start();
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            _thead.Start();
         }
 
         //获取文件信息
@@ -437,6 +437,7 @@ namespace Update
         {
             try
             {
+                checkMainSetup();
                 checkSDK();
             }
             catch (Exception ex)
