@@ -69,13 +69,8 @@ namespace Update
         {
             try
             {
-                using (TcpClient data = OpenData())
+                using (TcpClient data = OpenData(FtpCommand.RETR + remoteFile))
                 {
-                    int code = SendCommand(FtpCommand.RETR + remoteFile);
-                    if (code != 150 && code != 125)
-                    {
-                        return false;
-                    }
                     using (FileStream fs = new FileStream(Path.Combine(localDir, Path.GetFileName(remoteFile)), FileMode.Create))
                     {
                         data.GetStream().CopyTo(fs);
@@ -96,14 +91,8 @@ namespace Update
             try
             {
                 Directory.CreateDirectory(localDir);
-                using (TcpClient data = OpenData())
+                using (TcpClient data = OpenData(FtpCommand.NLST + remoteDir))
                 {
-                    int code = SendCommand(FtpCommand.NLST + remoteDir);
-                    if (code != 150 && code != 125)
-                    {
-                        IsCheckDownloadDirSuc = false;
-                        return;
-                    }
                     StreamReader sr = new StreamReader(data.GetStream(), Encoding.UTF8);
                     string line;
                     while ((line = sr.ReadLine()) != null)
@@ -156,8 +145,8 @@ namespace Update
             _control = null;
         }
 
-        //被动模式打开数据连接
-        private TcpClient OpenData()
+        //被动模式打开数据连接并发送命令，服务器不开始传输时抛出异常
+        private TcpClient OpenData(string command)
         {
             if (SendCommand(FtpCommand.PASV) != 227)
             {
@@ -165,7 +154,14 @@ namespace Update
             }
             Match m = Regex.Match(_reply, @"(\d+),(\d+),(\d+),(\d+),(\d+),(\d+)");
             string ip = m.Groups[1].Value + "." + m.Groups[2].Value + "." + m.Groups[3].Value + "." + m.Groups[4].Value;
-            return new TcpClient(ip, int.Parse(m.Groups[5].Value) * 256 + int.Parse(m.Groups[6].Value));
+            TcpClient data = new TcpClient(ip, int.Parse(m.Groups[5].Value) * 256 + int.Parse(m.Groups[6].Value));
+            int code = SendCommand(command);
+            if (code != 150 && code != 125)
+            {
+                data.Close();
+                throw new IOException(_reply);
+            }
+            return data;
         }
 
         private int SendCommand(string command)

@@ -60,8 +60,8 @@ namespace Update.Tests
             Assert.False(File.Exists(Path.Combine(_app, "patch_setup", "setup.exe")));
             Assert.False(Directory.Exists(Path.Combine(_app, "ThirdPart")));
 
-            Shell("xdotool mousemove --window " + _window + " 20 20 click 1");//窗体拖动
-            Shell("xdotool mousemove --window " + _window + " 178 126 click 1");//是
+            Click(20, 20);//窗体拖动
+            Click(178, 126);//是
             Assert.True(WaitFor(() => File.Exists(Path.Combine(_app, "started"))));
             Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(_app, "log")));
         }
@@ -101,7 +101,7 @@ namespace Update.Tests
             Put(folder + "/setup.md5", "setup_D0201 5d41402abc4b2a76b9719d911017c592\n");
             Put(folder + "/imossdk/ThirdPart.md5", "ThirdPart_D20261201 5d41402abc4b2a76b9719d911017c592\n");
             Run(password);
-            Shell("xdotool mousemove --window " + _window + " 280 126 click 1");//否
+            Click(280, 126);//否
             Assert.True(_program.WaitForExit(10000));
             Assert.False(Directory.Exists(Path.Combine(_app, "patch_setup")));
             Assert.False(Directory.Exists(Path.Combine(_app, "patch_imossdk")));
@@ -128,6 +128,11 @@ namespace Update.Tests
             _window = Shell("timeout 60 xdotool search --sync --name Form2").Trim();
             Assert.NotEqual("", _window);
             Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(_app, "log")));
+        }
+
+        private void Click(int x, int y)
+        {
+            Shell("xdotool mousemove --window " + _window + " " + x + " " + y + " click 1");
         }
 
         private void Put(string path, string text)
