@@ -447,7 +447,14 @@ namespace Update
             {
                 this.Close();
             };
-            this.Invoke(closewin);
+            try
+            {
+                this.Invoke(closewin);
+            }
+            catch (InvalidOperationException)
+            {
+                //窗体已被关闭
+            }
         }
         /// <summary>
         /// 设置动态链接库到工作空间

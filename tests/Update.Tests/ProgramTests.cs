@@ -93,6 +93,22 @@ namespace Update.Tests
             Assert.True(client.WaitForExit(10000));
         }
 
+        [Fact]
+        public void ClosingWindowDuringDownloadStillAsks()
+        {
+            string setup = Path.Combine(_root, ActiveX, "setup.exe");
+            Put(ActiveX + "/setup.md5", "setup_D0201 97384261b8bbf966df16e5ad509922db\n");
+            Shell("mkfifo " + setup);//写入之前下载停在这里
+            Run("secret", "Form1");
+            Click(410, 14);//关闭
+            _window = Window("Form2");
+            Shell("echo installer 1<>" + setup);
+            Thread.Sleep(2000);
+            Assert.False(_program.HasExited);
+            Click(280, 126);//否
+            Assert.True(_program.WaitForExit(10000));
+        }
+
         [Theory]
         [InlineData("wrong", ActiveX)]//登录被拒绝
         [InlineData("secret", "elsewhere")]//目录不存在
@@ -108,8 +124,8 @@ namespace Update.Tests
             Assert.False(File.Exists(Path.Combine(_app, "started")));
         }
 
-        //启动服务器和程序，等到Form2出现
-        private void Run(string password)
+        //启动服务器和程序，等到窗体出现
+        private void Run(string password, string window = "Form2")
         {
             _server = Start("/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 21 -d " + _root + " -u user -P secret -w 2>/dev/null", false);
             Assert.True(WaitFor(() =>
@@ -125,9 +141,14 @@ namespace Update.Tests
                 }
             }));
             _program = Start("mono Update.exe 127.0.0.1 V3.1D0102 sleeper.exe setup client.exe user " + password + " >log 2>&1", false);
-            _window = Shell("timeout 60 xdotool search --sync --name Form2").Trim();
+            _window = Window(window);
             Assert.NotEqual("", _window);
             Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(_app, "log")));
+        }
+
+        private string Window(string name)
+        {
+            return Shell("timeout 60 xdotool search --sync --onlyvisible --name " + name).Trim();
         }
 
         private void Click(int x, int y)
