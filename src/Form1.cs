@@ -394,19 +394,19 @@ namespace Update
                         }
                         catch (Exception ex)
                         {
+                            //拷贝失败则不替换md5文件，下次重新更新
+                            ShowInfo(string.Format("copy file [" + Path.GetFileName(item.Key) + "] failed," + ex.Message));
+                            return;
                         }
-                        finally
+                        ShowInfo(string.Format("copy file [" + Path.GetFileName(item.Key) + "] success"));
+                        NumIndex++;
+                        _progress = NumIndex * 50 / Count;
+                        //更新进度条
+                        Action ShowCopy = () =>
                         {
-                            ShowInfo(string.Format("copy file [" + Path.GetFileName(item.Key) + "] success"));
-                            NumIndex++;
-                            _progress = NumIndex * 50 / Count;
-                            //更新进度条
-                            Action ShowCopy = () =>
-                            {
-                                this.Invalidate();
-                            };
-                            this.Invoke(ShowCopy);
-                        }
+                            this.Invalidate();
+                        };
+                        this.Invoke(ShowCopy);
                     }
                     //更新完毕
                     _progress = 100;

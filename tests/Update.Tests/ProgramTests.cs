@@ -36,6 +36,7 @@ namespace Update.Tests
         private readonly string _app = NewDir();
         private Process _server;
         private Process _program;
+        private Process _client;
         private string _window;
 
         public ProgramTests()
@@ -66,13 +67,27 @@ namespace Update.Tests
             Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(_app, "log")));
         }
 
-        [Fact]
-        public void CopiesNewerSdkPatchTree()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]//a.dll正在运行，拷贝失败
+        public void CopiesNewerSdkPatchTree(bool busy)
         {
             Put(ActiveX + "/imossdk/ThirdPart.md5", "ThirdPart_D20261201 5d41402abc4b2a76b9719d911017c592\n");
             Put(ActiveX + "/imossdk/ThirdPart/a.dll", "a\n\0\u00ff");
             Put(ActiveX + "/imossdk/ThirdPart/sub/b.dll", "b\r\n");
+            if (busy)
+            {
+                Directory.CreateDirectory(Path.Combine(_app, "ThirdPart"));
+                File.Copy("/bin/sleep", Path.Combine(_app, "ThirdPart", "a.dll"));
+                Shell("chmod +x ThirdPart/a.dll");
+                _client = Start("ThirdPart/a.dll 60", false);
+            }
             Run("secret");
+            if (busy)
+            {
+                Assert.False(File.Exists(Path.Combine(_app, "ThirdPart.md5")));//下次重新更新
+                return;
+            }
             foreach (string file in new[] { "ThirdPart.md5", "ThirdPart/a.dll", "ThirdPart/sub/b.dll" })
             {
                 Assert.Equal(File.ReadAllBytes(Path.Combine(_root, ActiveX, "imossdk", file)), File.ReadAllBytes(Path.Combine(_app, file)));
@@ -200,7 +215,7 @@ namespace Update.Tests
 
         public void Dispose()
         {
-            foreach (Process process in new[] { _program, _server })
+            foreach (Process process in new[] { _program, _server, _client })
             {
                 if (process != null && !process.HasExited)
                 {
