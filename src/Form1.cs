@@ -191,6 +191,17 @@ namespace Update
                     ShowInfo(@"download setup failed");
                     return;
                 }
+                //校验安装文件的md5，与md5文件中的不同则不安装
+                using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                using (FileStream fs = File.OpenRead(local_Path + "\\" + m_strSetupName + ".exe"))
+                {
+                    string setup_md5 = BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "");
+                    if (string.Compare(setup_md5, server_info.Substring(server_info.LastIndexOf(@" ") + 1).Trim(), true) != 0)
+                    {
+                        ShowInfo(@"setup md5 check failed");
+                        return;
+                    }
+                }
                 ShowInfo(@"download " + m_strSetupName + ".exesuccess");
                 //更新完毕
                 _progress = 100;

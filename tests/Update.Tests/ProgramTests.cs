@@ -95,17 +95,19 @@ namespace Update.Tests
             Assert.False(Directory.Exists(Path.Combine(_app, "patch_imossdk")));
         }
 
-        [Fact]
-        public void FetchesOtherSetupAndEndsClient()
+        [Theory]
+        [InlineData("installer", true)]
+        [InlineData("tampered", false)]//md5不符，不安装
+        public void FetchesOtherSetupAndEndsClient(string setup, bool ends)
         {
-            Put(ActiveX + "/setup.md5", "setup_D0201 5d41402abc4b2a76b9719d911017c592\n");
-            Put(ActiveX + "/setup.exe", "installer");
+            Put(ActiveX + "/setup.md5", "setup_D0201 97384261b8bbf966df16e5ad509922db\n");
+            Put(ActiveX + "/setup.exe", setup);
             File.Copy("/bin/sleep", Path.Combine(_app, "sleeper"));
             Shell("chmod +x sleeper");
-            Process client = Start("./sleeper 60", false);
+            _client = Start("./sleeper 60", false);
             Run("secret");
-            Assert.Equal("installer", File.ReadAllText(Path.Combine(_app, "patch_setup", "setup.exe")));
-            Assert.True(client.WaitForExit(10000));
+            Assert.Equal(setup, File.ReadAllText(Path.Combine(_app, "patch_setup", "setup.exe")));
+            Assert.Equal(ends, _client.WaitForExit(ends ? 10000 : 1000));
         }
 
         [Fact]
