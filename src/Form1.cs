@@ -224,7 +224,7 @@ namespace Update
             }
             catch (Exception ex)
             {
-
+                ShowInfo(string.Format("update failed,please again."));
             }
             finally
             {
