@@ -37,11 +37,11 @@ namespace Update
         private System.Drawing.Point _mouse = new System.Drawing.Point();
         private List<string> _info = new List<string>();
         private int _progress = 0;
-        private Thread _thead = null;
+        private Thread _thread = null;
         Dictionary<string, string> _dtDllPath = new Dictionary<string, string>();
 
         private bool _isFindDllSuc = true;//是否查找文件成功
-        public Form1(string host, string strVersion, string strProcessName, string strSteupName, string strExeName, string ftpname, string ftppasswd)
+        public Form1(string host, string strVersion, string strProcessName, string strSetupName, string strExeName, string ftpname, string ftppasswd)
         {
             this.SetStyle(ControlStyles.OptimizedDoubleBuffer, true);
             this.SetStyle(ControlStyles.UserPaint, true);
@@ -51,7 +51,7 @@ namespace Update
             FtpPasswd = ftppasswd;
             m_strhost = @host;
             m_strVersion = strVersion;
-            m_strSetupName = strSteupName;
+            m_strSetupName = strSetupName;
             m_strExeName = strExeName;
             m_strProcessName = strProcessName;
 
@@ -59,14 +59,14 @@ namespace Update
             _min = new Rectangle(this.Width - global::Update.Properties.Resources.minimize.Width - global::Update.Properties.Resources.close.Width - 3, 2, global::Update.Properties.Resources.minimize.Width, global::Update.Properties.Resources.minimize.Height);
             _progressRec = new System.Drawing.Rectangle(20, 90, this.Width - 40, 20);
 
-            _thead = new Thread(CheckVersion);
-            _thead.IsBackground = true;
+            _thread = new Thread(CheckVersion);
+            _thread.IsBackground = true;
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            _thead.Start();
+            _thread.Start();
         }
 
         //获取文件信息
@@ -163,13 +163,13 @@ namespace Update
                 string server_info = this.getfileInfo(server_file);
 
                 //本地版本号
-                string local_info = m_strVersion.Substring(m_strVersion.LastIndexOf("D"), m_strVersion.Length - m_strVersion.LastIndexOf("D"));
+                string local_version = m_strVersion.Substring(m_strVersion.LastIndexOf("D"), m_strVersion.Length - m_strVersion.LastIndexOf("D"));
                 //服务器版本号	
                 string server_version = server_info.Substring(0, server_info.LastIndexOf(@" "));
                 server_version = server_version.Substring(server_version.LastIndexOf("D"), server_version.Length - server_version.LastIndexOf("D"));
 
                 //比较版本号
-                if (server_version == local_info)
+                if (server_version == local_version)
                 {
                     ShowInfo(@"setup version diff");
                     return;
@@ -208,8 +208,8 @@ namespace Update
                 //关闭进程
                 try
                 {
-                    string strProcessNmae = m_strProcessName.Substring(0, m_strProcessName.LastIndexOf(".exe"));
-                    Process[] pros = Process.GetProcessesByName(strProcessNmae);
+                    string strProcessName = m_strProcessName.Substring(0, m_strProcessName.LastIndexOf(".exe"));
+                    Process[] pros = Process.GetProcessesByName(strProcessName);
                     Array.ForEach(pros, (pro) =>
                     {
                         pro.Kill();
@@ -475,26 +475,26 @@ namespace Update
             try
             {
                 DirectoryInfo dir = new DirectoryInfo(strSourPath);
-                string strSorSubPath = string.Empty, strDesSubPath = string.Empty;
+                string strSourSubPath = string.Empty, strDesSubPath = string.Empty;
                 DirectoryInfo[] folders = dir.GetDirectories();
 
                 foreach (DirectoryInfo folder in folders)
                 {
-                    strSorSubPath = strSourPath + '\\' + folder.Name;
+                    strSourSubPath = strSourPath + '\\' + folder.Name;
                     strDesSubPath = strDesPath + '\\' + folder.Name;
                     if (!Directory.Exists(strDesSubPath))
                     {
                         Directory.CreateDirectory(strDesSubPath);
                     }
-                    SetDllToWorkSpace(strSorSubPath, strDesSubPath);
+                    SetDllToWorkSpace(strSourSubPath, strDesSubPath);
                 }
 
                 FileInfo[] fils = dir.GetFiles();
                 foreach (FileInfo fil in fils)
                 {
-                    strSorSubPath = strSourPath + '\\' + fil.Name;
+                    strSourSubPath = strSourPath + '\\' + fil.Name;
                     strDesSubPath = strDesPath + '\\' + fil.Name;
-                    _dtDllPath.Add(strSorSubPath, strDesSubPath);
+                    _dtDllPath.Add(strSourSubPath, strDesSubPath);
                 }
             }
             catch (Exception e)
@@ -648,9 +648,9 @@ namespace Update
 
         private void button1_Click(object sender, EventArgs e)
         {
-            _thead = new Thread(CheckVersion);
-            _thead.IsBackground = true;
-            _thead.Start();
+            _thread = new Thread(CheckVersion);
+            _thread.IsBackground = true;
+            _thread.Start();
         }
         private bool windowCreate = true;
         protected override void OnActivated(EventArgs e)
