@@ -49,7 +49,7 @@ namespace Update
             InitializeComponent();
             FtpName = ftpname;
             FtpPasswd = ftppasswd;
-            m_strhost = @host;
+            m_strhost = host;
             m_strVersion = strVersion;
             m_strSetupName = strSetupName;
             m_strExeName = strExeName;
@@ -128,7 +128,7 @@ namespace Update
         }
         private void checkMainSetup()
         {
-            FtpClient ftp = new FtpClient(@m_strhost, FtpName, FtpPasswd);
+            FtpClient ftp = new FtpClient(m_strhost, FtpName, FtpPasswd);
 
             try
             {
@@ -157,7 +157,6 @@ namespace Update
                     return;
                 }
                 string server_file = local_Path.TrimEnd('\\') + @"\" + m_strSetupName + @".md5";
-                string local_file = System.Windows.Forms.Application.StartupPath.TrimEnd('\\') + @"\" + m_strSetupName + @".md5";
 
                 //服务器md5文件信息
                 string server_info = this.getfileInfo(server_file);
@@ -233,10 +232,9 @@ namespace Update
         }
         private void checkSDK()
         {
-            List<UpdateFileInfo> FileInfo = new List<UpdateFileInfo>();
             List<string> UpdateDirList = new List<string>();// 更新文件路径 
-            FtpClient ftp = new FtpClient(@m_strhost, FtpName, FtpPasswd);
-            string server_file_path = "", local_file_path = "";
+            FtpClient ftp = new FtpClient(m_strhost, FtpName, FtpPasswd);
+            string server_file_path = "";
 
             try
             {

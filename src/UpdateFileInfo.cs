@@ -1,6 +1,0 @@
-namespace Update
-{
-    class UpdateFileInfo
-    {
-    }
-}
